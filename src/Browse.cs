@@ -109,9 +109,9 @@ namespace vrviewer
                         listViewItem.SubItems.Add(fileInfo.FullName);
                         listViewItem.SubItems.Add("image");
                         count++;
-                        // The limit is tested after the item is added, so the list can hold 501
-                        // entries.
-                        if (count > 500)
+                        // The limit is tested after the item is added, so the list holds at most
+                        // 500 entries.
+                        if (count >= 500)
                         {
                             break;
                         }
@@ -123,7 +123,7 @@ namespace vrviewer
                     }
                     // This repeats the limit test so the outer extension loop also stops, not only
                     // the file loop.
-                    if (count > 500)
+                    if (count >= 500)
                     {
                         break;
                     }
@@ -131,6 +131,11 @@ namespace vrviewer
 
                 foreach (var extension in this.movieExtension)
                 {
+                    // Tested first as well, so a list that the images filled takes no movie.
+                    if (count >= 500)
+                    {
+                        break;
+                    }
                     var files = Directory
                         .GetFiles(filePath, extension, SearchOption.TopDirectoryOnly)
                         .OrderBy(f => f, new LogicalStringComparer()).ToList();
@@ -142,7 +147,7 @@ namespace vrviewer
                         listViewItem.SubItems.Add(fileInfo.FullName);
                         listViewItem.SubItems.Add("movie");
                         count++;
-                        if (count > 500)
+                        if (count >= 500)
                         {
                             break;
                         }
@@ -151,10 +156,6 @@ namespace vrviewer
                         {
                             firstFileName = fileInfo.Name;
                         }
-                    }
-                    if (count > 500)
-                    {
-                        break;
                     }
                 }
 
@@ -175,7 +176,7 @@ namespace vrviewer
                             listViewItem.SubItems.Add(fileInfo.FullName);
                             listViewItem.SubItems.Add("image");
                             count++;
-                            if (count > 500)
+                            if (count >= 500)
                             {
                                 break;
                             }
@@ -186,13 +187,17 @@ namespace vrviewer
                             }
                         }
 
-                        if (count > 500)
+                        if (count >= 500)
                         {
                             break;
                         }
                     }
                     foreach (var extension in this.movieExtension)
                     {
+                        if (count >= 500)
+                        {
+                            break;
+                        }
                         var files = Directory
                         .GetFiles(filePath, extension, SearchOption.AllDirectories)
                         .ToList();
@@ -204,7 +209,7 @@ namespace vrviewer
                             listViewItem.SubItems.Add(fileInfo.FullName);
                             listViewItem.SubItems.Add("movie");
                             count++;
-                            if (count > 500)
+                            if (count >= 500)
                             {
                                 break;
                             }
@@ -213,11 +218,6 @@ namespace vrviewer
                             {
                                 firstFileName = fileInfo.Name;
                             }
-                        }
-
-                        if (count > 500)
-                        {
-                            break;
                         }
                     }
 
@@ -253,7 +253,7 @@ namespace vrviewer
         {
 
             TreeNode clickNode = e.Node;
-            string targetDirPath = clickNode.FullPath;
+            string targetDirPath = getNodePath(clickNode);
 
             // This drops the placeholder child. It also rebuilds the children on every expand, so
             // collapsed subtrees lose their state.
@@ -275,14 +275,23 @@ namespace vrviewer
             
         }
 
+        /// <summary>
+        /// FullPath joins with the TreeView's separator "\", which gives "/\tmp" under Mono, so the
+        /// path is joined from the drive and folder names instead.
+        /// </summary>
+        private string getNodePath(TreeNode node)
+        {
+            return node.Parent == null ? node.Text : Path.Combine(getNodePath(node.Parent), node.Text);
+        }
+
         private void treeView1_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
-            setListItem(e.Node.FullPath);
+            setListItem(getNodePath(e.Node));
         }
 
         private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            setListItem(e.Node.FullPath);
+            setListItem(getNodePath(e.Node));
         }
 
         private void listView1_KeyDown(object sender, KeyEventArgs e)
@@ -423,6 +432,7 @@ namespace vrviewer
             this.treeView1.TabIndex = 0;
             this.treeView1.BeforeExpand += treeView1_BeforeExpand;
             this.treeView1.AfterSelect += treeView1_AfterSelect;
+            this.treeView1.NodeMouseClick += treeView1_NodeMouseClick;
             this.treeView1.Enter += treeView1_Enter;
             // 
             // listView1
