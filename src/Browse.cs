@@ -56,6 +56,13 @@ namespace vrviewer
         public void BrowseFormKeyDown(string key)
         {
             this.Activate();
+            // Under Mono the window manager activates the form a moment later, so wait for it
+            // (at most a second).
+            for (int i = 0; i < 100 && Form.ActiveForm != this; i++)
+            {
+                System.Threading.Thread.Sleep(10);
+                Application.DoEvents();
+            }
             SendKeys.Send(key);
         }
 
