@@ -124,9 +124,9 @@ namespace vrviewer
         private void Viewer_FormClosed(object sender, FormClosedEventArgs e)
         {
             // The player stops before its window goes away.
+            stopMovie();
             if (mediaPlayer != null)
             {
-                mediaPlayer.Stop();
                 mediaPlayer.Dispose();
                 libVLC.Dispose();
                 mediaPlayer = null;
