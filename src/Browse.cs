@@ -279,6 +279,10 @@ namespace vrviewer
             {
                 MessageBox.Show(ex.Message, "選択エラー");
             }
+            catch (UnauthorizedAccessException ex)
+            {
+                MessageBox.Show(ex.Message, "選択エラー");
+            }
             
         }
 

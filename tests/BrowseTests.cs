@@ -32,9 +32,24 @@ namespace vrviewer.Tests
         {
             Directory.CreateDirectory(Path.Combine(folder, "b", "inner"));
             Directory.CreateDirectory(Path.Combine(folder, "a"));
+            string unreadable = Unreadable("locked");
             TreeNode node = ExpandTo(folder);
-            Assert.Equal(new[] { "a", "b" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
+            Assert.Equal(new[] { "a", "b", "locked" }, node.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
             Assert.Equal("", node.Nodes.Cast<TreeNode>().Single(n => n.Text == "b").Nodes[0].Text);
+
+            // A folder that may not be listed shows 選択エラー, which the timer closes.
+            bool shown = false;
+            var timer = new Timer { Interval = 100, Enabled = true };
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "選択エラー");
+                shown |= box != null;
+                box?.Close();
+            };
+            TreeNode locked = ExpandTo(unreadable);
+            timer.Dispose();
+            Assert.True(shown);
+            Assert.Empty(locked.Nodes);
         }
 
         [Fact]

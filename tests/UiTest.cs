@@ -56,6 +56,17 @@ namespace vrviewer.Tests
         }
 
         /// <summary>
+        /// Makes a folder below the folder that even root may not list: a link to /proc/1/map_files.
+        /// </summary>
+        protected string Unreadable(string relative)
+        {
+            string path = Path.Combine(folder, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Process.Start("ln", "-s /proc/1/map_files " + path).WaitForExit();
+            return path;
+        }
+
+        /// <summary>
         /// Expands the tree from the drive down to the folder, as a user would.
         /// </summary>
         protected TreeNode ExpandTo(string dir)
