@@ -237,8 +237,7 @@ namespace vrviewer
             }
             catch (UnauthorizedAccessException)
             {
-                // アクセス拒否
-                return;
+                // アクセス拒否は無視して、見つかったファイルで続ける
             }
             listView1.AutoResizeColumns(ColumnHeaderAutoResizeStyle.HeaderSize);
 

@@ -60,11 +60,16 @@ namespace vrviewer.Tests
             string a = Make(Path.Combine("pictures", "a.PNG"));
             string empty = Path.Combine(folder, "empty");
             Directory.CreateDirectory(empty);
+            string above = Path.GetDirectoryName(Unreadable(Path.Combine("above", "locked")));
             Select(Path.Combine(folder, "pictures"));
             Select(empty);
             Assert.Empty(List.Items);
             Assert.Equal(empty, Label);
             Assert.Equal(a, Shown);
+
+            // A folder below that may not be listed stops the subfolder search; the label still changes.
+            Select(above);
+            Assert.Equal(above, Label);
         }
 
         [Fact]
