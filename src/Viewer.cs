@@ -33,8 +33,16 @@ namespace vrviewer
             stopMovie();
             this.panel1.Visible = false;
             this.pictureBox1.Visible = true;
-            // Load reads the file into memory, so the file is not left locked.
-            this.pictureBox1.Load(filePath);
+            // Load reads the file into memory, so the file is not left locked. A file that is no
+            // readable picture shows the error image, not the previous picture.
+            try
+            {
+                this.pictureBox1.Load(filePath);
+            }
+            catch (Exception e) when (e is ArgumentException || e is OutOfMemoryException)
+            {
+                this.pictureBox1.Image = this.pictureBox1.ErrorImage;
+            }
             setLabel(dirPath);
         }
 

@@ -102,13 +102,17 @@ namespace vrviewer.Tests
         public void DownAndUpWrapAround()
         {
             string a = Make("a.PNG");
-            Make("b.PNG");
+            // b.PNG is no readable picture.
+            File.WriteAllText(Path.Combine(folder, "b.PNG"), "");
             string c = Make("c.PNG");
             Select(folder);
             Key(Keys.Up);
             Assert.Equal(c, Shown);
             Key(Keys.Down);
             Assert.Equal(a, Shown);
+            Key(Keys.Down);
+            var picture = (PictureBox)Viewer.Controls.Find("pictureBox1", false)[0];
+            Assert.Same(picture.ErrorImage, picture.Image);
         }
 
         [Fact]
