@@ -274,11 +274,7 @@ namespace vrviewer
                     clickNode.Nodes.Add(subNode);
                 }
             }
-            catch (IOException ex)
-            {
-                MessageBox.Show(ex.Message, "選択エラー");
-            }
-            catch (UnauthorizedAccessException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 MessageBox.Show(ex.Message, "選択エラー");
             }
