@@ -111,8 +111,7 @@ namespace vrviewer.Tests
             Key(Keys.Down);
             Assert.Equal(a, Shown);
             Key(Keys.Down);
-            var picture = (PictureBox)Viewer.Controls.Find("pictureBox1", false)[0];
-            Assert.Same(picture.ErrorImage, picture.Image);
+            Assert.Same(Picture.ErrorImage, Picture.Image);
         }
 
         [Fact]

@@ -31,7 +31,8 @@ namespace vrviewer.Tests
         protected TreeView Tree => (TreeView)browse.Controls.Find("treeView1", false)[0];
         protected ListView List => (ListView)browse.Controls.Find("listView1", false)[0];
         protected Viewer Viewer => (Viewer)Field(browse, "viewer");
-        protected string Shown => ((PictureBox)Viewer.Controls.Find("pictureBox1", false)[0]).ImageLocation;
+        protected PictureBox Picture => (PictureBox)Viewer.Controls.Find("pictureBox1", false)[0];
+        protected string Shown => Picture.ImageLocation;
         protected string Label => Viewer.Controls.Find("label1", false)[0].Text;
         protected string[] Names => List.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
 
