@@ -86,7 +86,7 @@ namespace vrviewer
             }
         }
 
-        private void setListItem(string filePath)
+        private void setListItem(string dirPath)
         {
             string firstFileName = "";
             int count = 0;
@@ -104,7 +104,7 @@ namespace vrviewer
                 foreach(var extension in this.imageExtension)
                 {
                     var files = Directory
-                        .GetFiles(filePath, extension, SearchOption.TopDirectoryOnly)
+                        .GetFiles(dirPath, extension, SearchOption.TopDirectoryOnly)
                         .OrderBy(f => f, new LogicalStringComparer()).ToList();
                     foreach (var file in files)
                     {
@@ -144,7 +144,7 @@ namespace vrviewer
                         break;
                     }
                     var files = Directory
-                        .GetFiles(filePath, extension, SearchOption.TopDirectoryOnly)
+                        .GetFiles(dirPath, extension, SearchOption.TopDirectoryOnly)
                         .OrderBy(f => f, new LogicalStringComparer()).ToList();
                     foreach (var file in files)
                     {
@@ -173,7 +173,7 @@ namespace vrviewer
                     foreach (var extension in this.imageExtension)
                     {
                         var files = Directory
-                        .GetFiles(filePath, extension, SearchOption.AllDirectories)
+                        .GetFiles(dirPath, extension, SearchOption.AllDirectories)
                         .ToList();
                         foreach (var file in files)
                         {
@@ -206,7 +206,7 @@ namespace vrviewer
                             break;
                         }
                         var files = Directory
-                        .GetFiles(filePath, extension, SearchOption.AllDirectories)
+                        .GetFiles(dirPath, extension, SearchOption.AllDirectories)
                         .ToList();
                         foreach (var file in files)
                         {
@@ -246,12 +246,12 @@ namespace vrviewer
             if (firstFileName != "")
             {
                 listViewSelectedItemIdx = 0;
-                DispViewer(filePath);
+                DispViewer(dirPath);
             } else if (viewer != null && !viewer.IsDisposed)
             {
                 // With no file to show, only the viewer label changes to the new folder, and the
                 // previous picture stays.
-                viewer.ChangeLabelText(filePath);
+                viewer.ChangeLabelText(dirPath);
             }
         }
 
